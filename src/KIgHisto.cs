@@ -36,8 +36,8 @@ namespace KIgHistoBD
         }
 
         /// <summary>
-        /// Retries once after reconnecting on a transport failure or timeout; a second failure
-        /// escapes as the raw WCF exception.
+        /// Reconnects on a transport failure or timeout but does not send the delta again, as the
+        /// service may already have applied it; the caller gets a COMException.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -54,21 +54,15 @@ namespace KIgHistoBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException)
+            catch (CommunicationException ex)
             {
                 InicializaServer();
-                result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (result == null)
-                    return DBNull.Value;
-                return result;
+                throw new COMException(ex.GetType().FullName + Message);
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
                 InicializaServer();
-                result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (result == null)
-                    return DBNull.Value;
-                return result;
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -165,7 +159,7 @@ namespace KIgHistoBD
             }
             catch (TimeoutException ex)
             {
-                // Unlike AS_ApplyUpdates, a timeout here is not retried; the caller only gets the
+                // Unlike AS_GetRecords, a timeout here is not retried; the caller only gets the
                 // log-in-again message.
                 throw new COMException(ex.GetType().FullName + Message);
             }
@@ -295,18 +289,18 @@ namespace KIgHistoBD
             }
             catch (CommunicationException ex)
             {
-                // Transport errors are not thrown here: the caller gets 0, a placeholder output
+                // Transport errors are not thrown here: the caller gets 1, a placeholder output
                 // and the error text. InicializaServer relies on this so it does not recurse into
                 // another reconnect.
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {
@@ -498,21 +492,16 @@ namespace KIgHistoBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException)
+            catch (CommunicationException ex)
             {
+                // The statement is not run again after the reconnect, as it may already have run.
                 InicializaServer();
-                dataIn = (object[])pDataIN;
-                result = com.EjecutarSQL(dataIn, out dataOut, out pStError);
-                pDataOUT = dataOut;
-                return result;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
                 InicializaServer();
-                dataIn = (object[])pDataIN;
-                result = com.EjecutarSQL(dataIn, out dataOut, out pStError);
-                pDataOUT = dataOut;
-                return result;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {
@@ -522,8 +511,8 @@ namespace KIgHistoBD
 
         /// <summary>
         /// Rebuilds the channel from the last Set_Appserver arguments and logs in again with the
-        /// last login data. A login result of 1 is treated as failure; a transport failure during
-        /// the login returns 0 and so is not detected here.
+        /// last login data. A login result of 1, which a transport failure during the login also
+        /// gives, is treated as failure.
         /// </summary>
         private void InicializaServer()
         {

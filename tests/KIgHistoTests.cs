@@ -171,7 +171,7 @@ namespace KIgHistoBD.Tests
         [Fact]
         public void ServerRestart_RetryingCallsReconnectAndOthersReport()
         {
-            KIgHisto records = server.Login(), sql = server.Login(), request = server.Login(), login = server.Login();
+            KIgHisto records = server.Login(), sql = server.Login(), request = server.Login(), login = server.Login(), apply = server.Login();
             server.Restart();
             int count;
             object owner = "", parameters = "", dataOut;
@@ -181,13 +181,16 @@ namespace KIgHistoBD.Tests
             KIgHisto writer = server.Login();
             writer.AS_ApplyUpdates("Restart", new byte[] { 9 }, 0, out count, ref owner);
 
+            // Calls that change data reconnect but are not sent again, as they may already have run.
+            Assert.Throws<COMException>(() => apply.AS_ApplyUpdates("Restart", new byte[] { 5 }, 0, out count, ref owner));
             Assert.Equal(new byte[] { 9 }, records.AS_GetRecords("Restart", 0, out count, 0, "", ref parameters, ref owner));
+            Assert.Throws<COMException>(() => sql.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
             Assert.Equal(1, sql.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
             Assert.Equal(new object[] { "SELECT 1" }, (object[])dataOut);
             Assert.Contains("El tiempo de inactividad", Assert.Throws<COMException>(() => request.AS_DataRequest("Restart", DBNull.Value)).Message);
-            Assert.Equal(0, login.ProgramLogin(new object[] { "ana", "secreto" }, out dataOut, out error));
+            Assert.Equal(1, login.ProgramLogin(new object[] { "ana", "secreto" }, out dataOut, out error));
             Assert.NotEmpty(error);
-            foreach (KIgHisto client in new[] { writer, records, sql, request, login })
+            foreach (KIgHisto client in new[] { writer, records, sql, request, login, apply })
                 client.Dispose();
         }
     }
