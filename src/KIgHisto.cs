@@ -22,8 +22,8 @@ namespace KIgHistoBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         /// <summary>
         /// Sent to the client when a call cannot be retried, telling the user the idle time ran out
@@ -518,15 +518,15 @@ namespace KIgHistoBD
         {
             // The channel is replaced because a faulted WCF channel cannot be reused; the old
             // channel is not closed.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                 throw new COMException(g_Txterror);
         }
 
         public void Set_Appserver(string valueA, string valueB)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = valueA;
+            g_port = valueB;
             // Any channel already held is replaced without closing it.
             com = new ValreviaDiscovery.ServiceWrapper<IKIgHistoWCF>(valueA, valueB).Channel;
         }
