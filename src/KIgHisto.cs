@@ -41,10 +41,9 @@ namespace KIgHistoBD
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
-            object result;
             try
             {
-                result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // A null result is returned as DBNull so the COM client gets a Null variant.
                 if (result == null)
                     return DBNull.Value;
@@ -86,7 +85,7 @@ namespace KIgHistoBD
                 Params = "";
 
             object[] parameters;
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
             {
                 parameters = (object[])Params;
             }
@@ -428,8 +427,7 @@ namespace KIgHistoBD
             try
             {
                 object[] dataIn = (object[])pDataIN;
-                int result = com.GenerarRMT(dataIn);
-                return result;
+                return com.GenerarRMT(dataIn);
             }
             catch (FaultException ex)
             {
@@ -476,15 +474,13 @@ namespace KIgHistoBD
 
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
-            object[] dataIn;
-            object[] dataOut;
-            int result;
             try
             {
                 // The cast is inside the try, so a wrong input type becomes a COMException and not
                 // a reconnect.
-                dataIn = (object[])pDataIN;
-                result = com.EjecutarSQL(dataIn, out dataOut, out pStError);
+                object[] dataIn = (object[])pDataIN;
+                object[] dataOut;
+                int result = com.EjecutarSQL(dataIn, out dataOut, out pStError);
                 pDataOUT = dataOut;
                 return result;
             }
