@@ -14,7 +14,7 @@ namespace KIgHistoBD
         void Set_Appserver(string valueA, string valueB);
         /// <summary>
         /// Returns the service's login code; a transport failure is reported through p_txtError
-        /// with a 0 result instead of an exception.
+        /// with a 1 result instead of an exception.
         /// </summary>
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
